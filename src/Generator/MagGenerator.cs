@@ -816,9 +816,9 @@ public class MagGenerator : Device
             var received = useExplicitMessage ? EEIPClient.AssemblyObject.getInstance(AssemblyTOInstance) : EEIPClient.T_O_IOData; //Get Explicit data (Assemby instance TO(100) & explicit message
             var CID = EEIPClient.ToUshort(received);
 
-            // Status word bits: 9 is controller communication (clear means OK), 8 UDP, 7 fault, 6
+            // Status word bits: 9 is controller communication (clear means available), 8 UDP, 7 fault, 6
             // reject, 5 enable, 4 ready for next start, 3 ultrasound on, 0..2 ultrasonic type.
-            Status.MagControllerCommunication = (CID & 0x200) == 0 ? MagControllerCommunication.OK : MagControllerCommunication.Unverified;
+            Status.MagControllerCommunication = (CID & 0x200) == 0 ? MagControllerCommunication.Available : MagControllerCommunication.Unavailable;
             Status.UDP = (CID & 0x100) != 0;
             Status.FaultPending = (CID & 0x80) != 0;
             Status.Reject = (CID & 0x40) != 0;
@@ -948,7 +948,7 @@ public class MagGenerator : Device
         return buffer;
     }
 
-    public override HardwareDeviceType DeviceType => HardwareDeviceType.PRINOLIA;
+    public override HardwareDeviceType DeviceType => HardwareDeviceType.MagGenerator;
 
     private void PrintDataInstance(int instance)
     {

@@ -14,10 +14,10 @@ public class MagGeneratorDescriptor : EthernetIPDeviceDescriptor
     {
     }
     /// <summary>
-    /// This overload always tags the device as PrinoLia.
+    /// This overload always tags the device as MagGenerator.
     /// </summary>
     public MagGeneratorDescriptor(EthernetIPConnectionDescriptor devConn) :
-        base(devConn, HardwareDeviceType.PrinoLia)
+        base(devConn, HardwareDeviceType.MagGenerator)
     {
     }
 
