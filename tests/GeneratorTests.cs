@@ -21,19 +21,24 @@ public class GeneratorTests
     [InlineData(EthernetIPConnectionMode.Explicit)]
     public async Task ConnectAndDisconnect(EthernetIPConnectionMode mode)
     {
-        var implicitGenerator = new MagGenerator(Address, UdpPort, mode);
-        var asyncGenerator = new MagGenerator(Address, UdpPort, mode);
+        var generator = new MagGenerator(Address, UdpPort, mode);
 
-        implicitGenerator.Connect();
-        await asyncGenerator.ConnectAsync();
-        Assert.True(implicitGenerator.IsConnected);
-        Assert.True(asyncGenerator.IsConnected);
-        Assert.Equal((2, 1), await asyncGenerator.ADO5ReadDataAndFrequency());
+        generator.Connect();
+        Assert.True(generator.IsConnected);
+        // Only Implicit mode opens the cyclic connection, whose T->O data carries the status.
+        Host.Eventually(() =>
+        {
+            generator.UpdateStatus(useExplicitMessage: mode == EthernetIPConnectionMode.Explicit);
+            return generator.Status.Enable;
+        });
+        generator.Disconnect();
+        Assert.False(generator.IsConnected);
 
-        implicitGenerator.Disconnect();
-        await asyncGenerator.DisconnectAsync();
-        Assert.False(implicitGenerator.IsConnected);
-        Assert.False(asyncGenerator.IsConnected);
+        await generator.ConnectAsync();
+        Assert.True(generator.IsConnected);
+        Assert.Equal((2, 1), await generator.ADO5ReadDataAndFrequency());
+        await generator.DisconnectAsync();
+        Assert.False(generator.IsConnected);
     }
 
     [Fact]
