@@ -25,12 +25,9 @@ public class GeneratorTests
 
         generator.Connect();
         Assert.True(generator.IsConnected);
-        // Only Implicit mode opens the cyclic connection, whose T->O data carries the status.
-        Host.Eventually(() =>
-        {
-            generator.UpdateStatus(useExplicitMessage: mode == EthernetIPConnectionMode.Explicit);
-            return generator.Status.Enable;
-        });
+        // Only Implicit mode opens the cyclic connection, whose T->O data carries the status; the
+        // checks read it when asked for implicit messages, else assembly 100.
+        Host.Eventually(() => generator.CanTurnUltrasonicON(useImplicitMessage: mode == EthernetIPConnectionMode.Implicit));
         generator.Disconnect();
         Assert.False(generator.IsConnected);
 
@@ -60,9 +57,9 @@ public class GeneratorTests
             Assert.Equal((false, false), (status.ReadyNextUSON, status.UsonicsOn));
             Assert.Equal((1500, 350, 525, 20000), (status.PowerDelivered, status.WeldingTime, status.Energy, status.Frequency));
             Assert.Contains(nameof(status.FaultPending), changed);
-            Assert.True(host.Generator.IsFaulted());
-            Assert.False(host.Generator.CanRetrieveWeldingResults());
-            Assert.False(host.Generator.CanTurnUltrasonicON());
+            Assert.True(host.Generator.IsFaulted(useImplicitMessage: false));
+            Assert.False(host.Generator.CanRetrieveWeldingResults(useImplicitMessage: false));
+            Assert.False(host.Generator.CanTurnUltrasonicON(useImplicitMessage: false));
 
             _standIn.StatusWord = 0x0020;
             Host.Eventually(() =>
@@ -89,7 +86,7 @@ public class GeneratorTests
         try
         {
             _standIn.StatusWord = 0x0120;
-            Assert.False(host.Generator.CanRetrieveWeldingResults());
+            Host.Eventually(() => !host.Generator.CanRetrieveWeldingResults());
             Assert.Throws<InvalidOperationException>(() => host.Generator.ADO11ReadWeldingResults());
         }
         finally
@@ -107,9 +104,9 @@ public class GeneratorTests
             host.Generator.ADO53ReadError());
 
         _standIn.StatusWord = 0x00A0;
-        Assert.True(host.Generator.IsFaulted());
+        Host.Eventually(() => host.Generator.IsFaulted());
         host.Generator.WriteCOD1(ackFault: true, CODUltrasonicType.Standard, UltrasonicOnOff.Off, useImplicitWrite: false);
-        Assert.False(host.Generator.IsFaulted());
+        Host.Eventually(() => !host.Generator.IsFaulted());
         Assert.Equal(0x0030, _standIn.StatusWord);
     }
 

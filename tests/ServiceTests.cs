@@ -34,16 +34,18 @@ public class ServiceTests
     }
 
     [Fact]
-    public void OpenDevices_LeavesDisabledOrIncompleteGeneratorsUnconnected()
+    public void OpenDevices_LeavesDisabledIncompleteOrMisconfiguredGeneratorsUnconnected()
     {
         using var host = Host.Open(
             Host.Descriptor(Address, Host.Data(UdpPort), enabled: false),
             Host.Descriptor(Address, $$"""{ "magSettings": {{Host.MagSettings}} }"""),
-            Host.Descriptor(Address, $$"""{ "udpImplicitPortOverride": {{UdpPort}} }"""));
+            Host.Descriptor(Address, $$"""{ "udpImplicitPortOverride": {{UdpPort}} }"""),
+            // Data record 17 is out of range: the write fails after Connect.
+            Host.Descriptor(Address, Host.Data(UdpPort).Replace("\"dataRecordIndex\": 2", "\"dataRecordIndex\": 17")));
 
         Assert.Empty(host.Opened);
-        Assert.Equal(3, host.Service.DevCount);
-        for (int i = 0; i < 3; i++)
+        Assert.Equal(4, host.Service.DevCount);
+        for (int i = 0; i < 4; i++)
             Assert.Throws<MagNotConnectedException>(() => host.Service.TurnOffSonotrode(i, false));
     }
 
@@ -84,7 +86,8 @@ public class ServiceTests
         if (fastMode)
             Assert.Equal(0, _standIn.Cod[0]);
         Host.Eventually(() => _standIn.Cod[0] == 0);
-        Assert.True(host.Generator.IsUltrasonicOn());
+        // The checks read the cyclic status, which follows within an interval.
+        Host.Eventually(() => host.Generator.IsUltrasonicOn());
         Assert.True(host.Generator.IsWelding());
         Assert.False(host.Generator.CanTurnUltrasonicON());
 
@@ -92,8 +95,8 @@ public class ServiceTests
         if (fastMode)
             Assert.Equal(1, _standIn.Cod[0]);
         Host.Eventually(() => _standIn.Cod[0] == 1);
+        Host.Eventually(() => host.Generator.CanTurnUltrasonicON());
         Assert.False(host.Generator.IsUltrasonicOn());
-        Assert.True(host.Generator.CanTurnUltrasonicON());
     }
 
     [Fact]

@@ -233,28 +233,28 @@ public class MagGenerator : Device
     /// </summary>
     public bool CanTurnUltrasonicON(bool useImplicitMessage = true)
     {
-        UpdateStatus(useImplicitMessage);
+        UpdateStatus(!useImplicitMessage);
         return !Status.UDP && !Status.FaultPending && Status.ReadyNextUSON && !Status.UsonicsOn;
     }
     public bool CanRetrieveWeldingResults(bool useImplicitMessage = true)
     {
-        UpdateStatus(useImplicitMessage);
+        UpdateStatus(!useImplicitMessage);
         return !Status.UDP;
     }
     public bool IsFaulted(bool useImplicitMessage = true)
     {
-        UpdateStatus(useImplicitMessage);
+        UpdateStatus(!useImplicitMessage);
         return Status.FaultPending;
     }
     public bool IsWelding(bool useImplicitMessage = true)
     {
-        UpdateStatus(useImplicitMessage);
+        UpdateStatus(!useImplicitMessage);
         // Ultrasound is on and the generator has not yet signalled ready for the next start.
         return Status.UsonicsOn && !Status.ReadyNextUSON;
     }
     public bool IsUltrasonicOn(bool useImplicitMessage = true)
     {
-        UpdateStatus(useImplicitMessage);
+        UpdateStatus(!useImplicitMessage);
         return Status.UsonicsOn;
     }
 

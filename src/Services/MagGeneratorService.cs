@@ -115,13 +115,15 @@ namespace PrinoLia.Services
 
                 dev.WriteCOD1(false, Enums.CODUltrasonicType.Standard, Enums.UltrasonicOnOff.Off, 100, true);
 
-                // Raised only when every write succeeded; after an exception the unit is returned
-                // as is, possibly connected but only partly configured.
+                // Raised only when every write succeeded; after an exception the unit is
+                // disconnected, so GetGenerator rejects it.
                 OnDeviceConnected?.Invoke(this, new DeviceOpenedEventArgs(dev));
             }
             catch (Exception ex)
             {
                 Log.Error(ex, "unable to open mag device {@Device}", device);
+                if (dev.IsConnected)
+                    dev.Disconnect();
             }
             return dev;
         }
