@@ -119,8 +119,7 @@ public class GeneratorTests
         Assert.Equal(new MagTypeDescription(2, 1, 3, 15, 30, 20, 19, 21), await generator.ADOReadMAGTypeDescription());
         Assert.Equal(new MagBusInterfaceVersion(123456, 3, 1, 20261101, 0x0203), await generator.ADOReadMAGBusInterfaceVersion());
         var version = await generator.ADOReadGeneratorVersion();
-        // Bytes 0..3 (11 22 33 44) as a little-endian word, with byte 4 (55) and byte 5 (66) << 8 or-ed in.
-        Assert.Equal(0x44336655u, version.HardwareID);
+        Assert.Equal(0x665544332211ul, version.HardwareID);
         Assert.Equal(new MagVersionX(4, 1, 105), version.SoftwareVersionP);
         Assert.Equal(new MagVersionX(4, 2, 210), version.SoftwareVersionR);
         Assert.Equal(new MagVersionX(4, 3, 315), version.SoftwareVersionB);

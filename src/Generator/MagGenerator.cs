@@ -52,11 +52,11 @@ public class MagGenerator : Device
     /// Runs only on the thread started by Connect. Every 10 s it reads the O-&gt;T assembly
     /// explicitly so the session sees traffic. Errors are logged and the loop continues.
     /// IsConnected is only checked after the sleep, so the thread can outlive a disconnect by up to
-    /// 10 s.
+    /// 10 s. It also ends then once a later Connect has started another.
     /// </summary>
     private void KeepAlive()
     {
-        while (IsConnected)
+        while (IsConnected && _keepAliveThread == Thread.CurrentThread)
         {
             try
             {
@@ -149,7 +149,7 @@ public class MagGenerator : Device
             UpdateStatus();
 
             // Each successful Connect starts a new background thread. It ends on its own once
-            // IsConnected turns false.
+            // IsConnected turns false or a later Connect replaces it.
             _keepAliveThread = new Thread(KeepAlive);
             _keepAliveThread.IsBackground = true;
             _keepAliveThread.Start();
@@ -623,7 +623,7 @@ public class MagGenerator : Device
         try
         {
             var ado65 = await ReadADOAsync(ReadableADO.MagHardwareId);
-            uint hardwareId = (uint)ado65[5] << 8 | ado65[4] | (uint)ado65[3] << 24 | (uint)ado65[2] << 16 | (uint)ado65[1] << 8 | ado65[0];
+            ulong hardwareId = (ulong)ado65[5] << 40 | (ulong)ado65[4] << 32 | (uint)ado65[3] << 24 | (uint)ado65[2] << 16 | (uint)ado65[1] << 8 | ado65[0];
             var ado66 = await ReadADOAsync(ReadableADO.MagVersionP);
             var ado67 = await ReadADOAsync(ReadableADO.MagVersionR);
             var ado68 = await ReadADOAsync(ReadableADO.MagVersionB);

@@ -33,10 +33,9 @@ namespace PrinoLia.Models
         public int MaxPowerLoss { get; set; }
 
         /// <summary>
-        /// WeldingValue defaults to 0 here, but the parameterless constructor sets 800. Settings
-        /// built from this constructor without a WeldingValue argument get 0.
+        /// WeldingValue defaults to 800 here, as in the parameterless constructor.
         /// </summary>
-        public MagGeneralSettings(WriteableADO WriteableADO, MagCalibrationPulse CalibrationPulse, bool NetEnergyCalculation, MagSettingsAnalogInputMode AnalogInputMode, MagWeldingMode WeldingMode, int WeldingValue = 0, int Amplitude = 100, int MaximumUSTime = 10000, int MaxPowerLoss = 200)
+        public MagGeneralSettings(WriteableADO WriteableADO, MagCalibrationPulse CalibrationPulse, bool NetEnergyCalculation, MagSettingsAnalogInputMode AnalogInputMode, MagWeldingMode WeldingMode, int WeldingValue = 800, int Amplitude = 100, int MaximumUSTime = 10000, int MaxPowerLoss = 200)
         {
             this.CalibrationPulse = CalibrationPulse;
             this.NetEnergyCalculation = NetEnergyCalculation;

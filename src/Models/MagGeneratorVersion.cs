@@ -6,7 +6,7 @@ namespace PrinoLia.Models
 	/// Two versions are equal only when all three MagVersionX parts and SerialNumber match by
 	/// value.
 	/// </summary>
-	public record MagGeneratorVersion(uint HardwareID, MagVersionX SoftwareVersionP, MagVersionX SoftwareVersionR, MagVersionX SoftwareVersionB, int ObjectVersion, string SerialNumber);
+	public record MagGeneratorVersion(ulong HardwareID, MagVersionX SoftwareVersionP, MagVersionX SoftwareVersionR, MagVersionX SoftwareVersionB, int ObjectVersion, string SerialNumber);
 
 
 
