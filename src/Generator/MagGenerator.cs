@@ -632,7 +632,7 @@ public class MagGenerator : Device
 
             // Encoding.Default is UTF-8 on .NET 6. Any zero padding in the serial number ends up
             // as '\0' characters in the string.
-            return new MagGeneratorVersion(hardwareId, new MagVersionX((uint)ado66[1], ado66[0], cx(ado66)), new MagVersionX((uint)ado67[1], ado67[0], cx(ado67)), new MagVersionX((uint)ado68[1], ado68[0], cx(ado68)), (ado69[1] << 8) | ado69[0], Encoding.Default.GetString(ado70));
+            return new MagGeneratorVersion(hardwareId, new MagVersionX((uint)ado66[1], ado66[0], GetSoftwareVersion(ado66)), new MagVersionX((uint)ado67[1], ado67[0], GetSoftwareVersion(ado67)), new MagVersionX((uint)ado68[1], ado68[0], GetSoftwareVersion(ado68)), (ado69[1] << 8) | ado69[0], Encoding.Default.GetString(ado70));
         }
         catch (Exception e)
         {
@@ -990,5 +990,5 @@ public class MagGenerator : Device
     /// Bytes 2..5 as a little-endian int. Example: 0x01,0x00,0x00,0x00 at indices 2..5 give 1. The
     /// array needs at least 6 bytes.
     /// </summary>
-    internal static int cx(byte[] array) => (array[5] << 24) | (array[4] << 16) | (array[3] << 8) | array[2];
+    internal static int GetSoftwareVersion(byte[] array) => (array[5] << 24) | (array[4] << 16) | (array[3] << 8) | array[2];
 }
