@@ -46,15 +46,11 @@ namespace PrinoLia.Models
             set { SetProperty(ref _enable, value); }
         }
 
-        /// <summary>
-        /// The backing field's name does not follow the property name ReadyNextUSON. Renaming one
-        /// of them does not rename the other.
-        /// </summary>
-        private bool _ready;
+        private bool _readyNextUSON;
         public bool ReadyNextUSON
         {
-            get { return _ready; }
-            set { SetProperty(ref _ready, value); }
+            get { return _readyNextUSON; }
+            set { SetProperty(ref _readyNextUSON, value); }
         }
 
         private bool _usonicsOn;
