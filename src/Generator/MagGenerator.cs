@@ -311,8 +311,7 @@ public class MagGenerator : Device
             return;
         try
         {
-            int ado15Value = 0;
-            ado15Value = Convert.ToInt32(behavior.DisableOverloadAtEnd) << 15;
+            int ado15Value = Convert.ToInt32(behavior.DisableOverloadAtEnd) << 15;
             ado15Value |= Convert.ToInt32(behavior.DisableFrequencyError) << 14;
             ado15Value |= Convert.ToInt32(behavior.AnalogControlByBus) << 11;
             ado15Value |= Convert.ToInt32(behavior.DataSetByBus) << 10;
@@ -461,7 +460,7 @@ public class MagGenerator : Device
     {
         byte[] buffer = new byte[18];
         buffer[0] = 0;
-        buffer[0] |= (byte)(int)freqSettings.FrequencyMode;
+        buffer[0] |= (byte)freqSettings.FrequencyMode;
         buffer[1] = (byte)(Convert.ToInt32(freqSettings.FrequencyRegulation) << 2);
         buffer[1] |= (byte)freqSettings.AmplitudeIncreaseRamp;
         buffer[2] = 0;  //Not used
@@ -632,7 +631,7 @@ public class MagGenerator : Device
 
             // Encoding.Default is UTF-8 on .NET 6. Any zero padding in the serial number ends up
             // as '\0' characters in the string.
-            return new MagGeneratorVersion(hardwareId, new MagVersionX((uint)ado66[1], ado66[0], GetSoftwareVersion(ado66)), new MagVersionX((uint)ado67[1], ado67[0], GetSoftwareVersion(ado67)), new MagVersionX((uint)ado68[1], ado68[0], GetSoftwareVersion(ado68)), (ado69[1] << 8) | ado69[0], Encoding.Default.GetString(ado70));
+            return new MagGeneratorVersion(hardwareId, new MagVersionX(ado66[1], ado66[0], GetSoftwareVersion(ado66)), new MagVersionX(ado67[1], ado67[0], GetSoftwareVersion(ado67)), new MagVersionX(ado68[1], ado68[0], GetSoftwareVersion(ado68)), (ado69[1] << 8) | ado69[0], Encoding.Default.GetString(ado70));
         }
         catch (Exception e)
         {
@@ -867,7 +866,7 @@ public class MagGenerator : Device
             else
             {
                 //Write Implicit messages
-                EEIPClient.O_T_IOData[0] = (byte)cod; //COD1
+                EEIPClient.O_T_IOData[0] = cod; //COD1
                 EEIPClient.O_T_IOData[1] = 0;
                 EEIPClient.O_T_IOData[2] = (byte)analogControlValue;
                 EEIPClient.O_T_IOData[3] = 0;
