@@ -2,6 +2,7 @@ using IDEA.CommonModels;
 using IDEA.Hardware.Devices;
 using IDEA.Hardware.Services;
 using Newtonsoft.Json;
+using PrinoLia.Generator;
 using Serilog;
 
 namespace PrinoLia.Services
@@ -10,7 +11,7 @@ namespace PrinoLia.Services
     /// Opens, configures and switches the ultrasonic welding generators, addressed by their
     /// position in DevCollection.
     /// </summary>
-    public class MagGeneratorService : DeviceService<global::PrinoLia.Generator.MagGenerator, global::PrinoLia.Generator.MagGeneratorDescriptor>
+    public class MagGeneratorService : DeviceService<MagGenerator, MagGeneratorDescriptor>
     {
         public override HardwareDeviceType DeviceType => HardwareDeviceType.MagGenerator;
 
@@ -39,7 +40,7 @@ namespace PrinoLia.Services
         public MagGeneratorService()
         { }
 
-        protected override void KillDevice(global::PrinoLia.Generator.MagGenerator device)
+        protected override void KillDevice(MagGenerator device)
         {
             try
             {
@@ -51,11 +52,11 @@ namespace PrinoLia.Services
             }
         }
 
-        protected override global::PrinoLia.Generator.MagGenerator OpenDevice(global::PrinoLia.Generator.MagGeneratorDescriptor device)
+        protected override MagGenerator OpenDevice(MagGeneratorDescriptor device)
         {
             // The unit is built even when disabled or misconfigured, so every descriptor gets an
             // entry in the collection.
-            global::PrinoLia.Generator.MagGenerator dev = new(device.Connection.IPAddress, 2222, Enums.EthernetIPConnectionMode.Implicit)
+            MagGenerator dev = new(device.Connection.IPAddress, 2222, Enums.EthernetIPConnectionMode.Implicit)
             {
                 Name = device.Name
             };
@@ -170,7 +171,7 @@ namespace PrinoLia.Services
         /// Checks range first, then connection, then the enabled flag, and throws on the first that
         /// fails.
         /// </summary>
-        private global::PrinoLia.Generator.MagGenerator GetGenerator(int index)
+        private MagGenerator GetGenerator(int index)
         {
             if (index >= DevCount)
                 throw new InvalidOperationException("Index greater than device count");
