@@ -119,9 +119,9 @@ public class MagGenerator : Device
             UpdateStatus();
             Serilog.Log.Debug("EEIP Client connected successfully!");
         }
-        catch (Exception exregsess)
+        catch (Exception e)
         {
-            Serilog.Log.Error(exregsess, "Unable to connect to mag generator");
+            Serilog.Log.Error(e, "Unable to connect to mag generator");
         }
     }
     public void Connect(bool printAssemblies = false)
@@ -156,9 +156,9 @@ public class MagGenerator : Device
 
             Serilog.Log.Debug("EEIP Client connected successfully!");
         }
-        catch (Exception exregsess)
+        catch (Exception e)
         {
-            Serilog.Log.Error(exregsess, "Unable to connect to mag generator");
+            Serilog.Log.Error(e, "Unable to connect to mag generator");
         }
     }
     public async Task DisconnectAsync()
@@ -180,9 +180,9 @@ public class MagGenerator : Device
             // stays true and the keep-alive loop keeps running.
             IsConnected = false;
         }
-        catch (Exception exregsess)
+        catch (Exception e)
         {
-            Serilog.Log.Error(exregsess, "Unable to disconnect from mag generator");
+            Serilog.Log.Error(e, "Unable to disconnect from mag generator");
         }
     }
 
@@ -199,9 +199,9 @@ public class MagGenerator : Device
             // stays true.
             IsConnected = false;
         }
-        catch (Exception exregsess)
+        catch (Exception e)
         {
-            Serilog.Log.Error(exregsess, "Unable to disconnect from mag generator");
+            Serilog.Log.Error(e, "Unable to disconnect from mag generator");
         }
     }
 
